@@ -348,7 +348,7 @@ namespace GalneRa.Recover
         {
             DebugLog.Log("DocumentComplete", "Recover.Form.browser_DocumentCompleted");
 
-            if (CreditcardTerminalService.Instance.CurrentAction != CreditcardTerminalService.TerminalAction.Idle)
+            if (CreditcardTerminalService.Instance.CurrentAction != CreditcardTerminalService.TerminalAction.None)
             {
                 LogHandler.Instance.Log("Terminal action: " + CreditcardTerminalService.Instance.CurrentAction, "Recover.Form.browser_DocumentCompleted");
             }
@@ -777,6 +777,8 @@ namespace GalneRa.Recover
                 catch
                 {
                     lblConfigErrorMsg.Text =  Classes.TranslateHandler.Instance.Translate("Club_can_only_be_a_number", "Club can only be a number", "recover_", "");
+                    lblConfigErrorMsg.Visible = true;
+                    return;
                 }
                 config.CountryISOCode = cmbCountry.SelectedItem.ToString();
                 // Index 0 is the no-choice entry, so choosing it keeps the previously stored

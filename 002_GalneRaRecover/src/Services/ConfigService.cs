@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing.Printing;
 using System.Threading;
 using GalneRa.Recover.Classes;
-using GalneRa.Recover.ConfigPanel;
 using Newtonsoft.Json;
 
 namespace GalneRa.Recover.Services

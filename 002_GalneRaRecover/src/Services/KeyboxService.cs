@@ -327,24 +327,9 @@ namespace GalneRa.Recover.Services
         {
             DebugLog.Log("BoxNumber before offset: " + iLockAdr.ToString(), "KeyboxService.OpenBox");
 
-            // iLockAdr is a zero-based box index. The ranges are tested in order and the first
-            // match wins. For example, index 10 becomes 18.
-            if (iLockAdr > 7 && iLockAdr < 16)
-            {
-                iLockAdr = Convert.ToInt16(iLockAdr + 8);
-            }
-            else if (iLockAdr > 15 && iLockAdr < 32)
-            {
-                iLockAdr = Convert.ToInt16(iLockAdr + 16);
-            }
-            else if (iLockAdr > 23 && iLockAdr < 48)
-            {
-                iLockAdr = Convert.ToInt16(iLockAdr + 24);
-            }
-            else if (iLockAdr > 31 && iLockAdr < 64)
-            {
-                iLockAdr = Convert.ToInt16(iLockAdr + 32);
-            }
+            // iLockAdr is a zero-based box index; each cluster holds 8 locks and starts at lock
+            // address 16 x cluster. For example, index 10 becomes 18 and index 24 becomes 48.
+            iLockAdr = Convert.ToInt16(16 * (iLockAdr / 8) + iLockAdr % 8);
 
             DebugLog.Log("BoxNumber: " + iLockAdr.ToString(), "KeyboxService.OpenBox");
             int iReturn = 0;
