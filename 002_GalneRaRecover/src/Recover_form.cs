@@ -524,7 +524,6 @@ namespace GalneRa.Recover
         #region RemoveLineBreaks
         private static String RemoveLineBreaks(String input)
         {
-            input = input.Replace(Environment.NewLine, "<br/>");
             // "\r\n" must be replaced before the lone "\r" and "\n", or one Windows line break
             // would become two "<br/>" tags. For example, "a\r\nb\n" becomes "a<br/>b<br/>".
             input = input.Replace("\r\n", "<br/>");

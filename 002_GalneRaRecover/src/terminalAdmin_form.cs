@@ -32,6 +32,14 @@ namespace GalneRa.Recover
             // Bankterminal event
             CreditcardTerminalService.Instance.OpenStateChanged += TerminalOpenStateChanged;
 
+            // The services outlive the dialog, so its handlers are removed when it closes.
+            FormClosed += (sender, e) =>
+            {
+                TranslateHandler.Instance.LanguageChanged -= LanguageChanged;
+                PrintingService.Instance.PrinterStatusChanged -= PrinterStatusChanged;
+                CreditcardTerminalService.Instance.OpenStateChanged -= TerminalOpenStateChanged;
+            };
+
             // Printers
             configService = ConfigService.Instance;
             // ToArray is needed because AddRange takes an object array.
