@@ -13,14 +13,27 @@ public class SettingsTests
         Assert.NotNull(Kiosk.Form);
         Assert.True(Kiosk.ConfigPanelShownOnFirstRun);
 
-        using (FileStream file = File.OpenRead(Path.Combine(Kiosk.BaseDir, "RecoverConfig.xml")))
+        // The heartbeat may be saving the file at the same moment, so it is read until it parses.
+        RecoverConfig stored = null;
+        Kiosk.WaitUntil(() =>
         {
-            RecoverConfig stored = (RecoverConfig)new XmlSerializer(typeof(RecoverConfig)).Deserialize(file);
-            Assert.Equal(101, stored.ClubID);
-            Assert.Equal("DK", stored.CountryISOCode);
-            Assert.Equal(Kiosk.Printer, stored.TerminalPrinter);
-            Assert.Equal("localhost", stored.Host);
-        }
+            try
+            {
+                using (FileStream file = File.OpenRead(Path.Combine(Kiosk.BaseDir, "RecoverConfig.xml")))
+                {
+                    stored = (RecoverConfig)new XmlSerializer(typeof(RecoverConfig)).Deserialize(file);
+                    return true;
+                }
+            }
+            catch (System.InvalidOperationException)
+            {
+                return false;
+            }
+        });
+        Assert.Equal(101, stored.ClubID);
+        Assert.Equal("DK", stored.CountryISOCode);
+        Assert.Equal(Kiosk.Printer, stored.TerminalPrinter);
+        Assert.Equal("localhost", stored.Host);
         Kiosk.WaitUntil(() => Kiosk.ServerLog("requests.log").Contains("/touch/initTouch.asp?club_id=101&samewindow=1&country=DK"));
     }
 }
