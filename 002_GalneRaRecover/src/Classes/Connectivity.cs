@@ -55,8 +55,10 @@ namespace GalneRa.Recover.Classes
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(RecoverConfig.Instance.GetSchema + "://" + RecoverConfig.Instance.Host + "/touch/testConnection.asp");
                 request.Timeout = 3000;
                 request.Method = "GET";
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                return (response.StatusCode == HttpStatusCode.OK);
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                {
+                    return (response.StatusCode == HttpStatusCode.OK);
+                }
             }
             catch (Exception)
             {
