@@ -1,4 +1,3 @@
-using GalneRa.Recover.Classes;
 using System;
 using System.IO;
 using System.Windows.Forms;
