@@ -529,23 +529,36 @@ namespace BBS.BAXI
             }
         }
 
-        private void RunPayment(Job job, int amount, string outcome)
+        /// <summary>
+        /// The steps every host operation starts with: its display text, the wait for the card or
+        /// the host, and an error code in place of a result. False when the operation ended there.
+        /// </summary>
+        private bool Begin(Job job, string outcome, string displayText)
         {
             if (Pause(job, StepDelay))
             {
                 Cancelled(job);
-                return;
+                return false;
             }
-            Display(job, "Indsæt kort\r\n");
+            Display(job, displayText);
             if (Pause(job, outcome == "wait" ? Timeout.Infinite : StepDelay))
             {
                 Cancelled(job);
-                return;
+                return false;
             }
             int errorCode;
             if (int.TryParse(outcome, out errorCode))
             {
                 Error(job, errorCode);
+                return false;
+            }
+            return true;
+        }
+
+        private void RunPayment(Job job, int amount, string outcome)
+        {
+            if (!Begin(job, outcome, "Indsæt kort\r\n"))
+            {
                 return;
             }
             Display(job, "Tast PIN+OK\r\n");
@@ -596,21 +609,8 @@ namespace BBS.BAXI
 
         private void RunHostAdmin(Job job, string outcome, string displayText, string title, Func<AdminAnswer> accepted)
         {
-            if (Pause(job, StepDelay))
+            if (!Begin(job, outcome, displayText))
             {
-                Cancelled(job);
-                return;
-            }
-            Display(job, displayText);
-            if (Pause(job, outcome == "wait" ? Timeout.Infinite : StepDelay))
-            {
-                Cancelled(job);
-                return;
-            }
-            int errorCode;
-            if (int.TryParse(outcome, out errorCode))
-            {
-                Error(job, errorCode);
                 return;
             }
             if (outcome == "decline")
