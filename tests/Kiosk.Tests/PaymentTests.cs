@@ -20,6 +20,9 @@ public class PaymentTests : IDisposable
     private static void Ready(string outcomes)
     {
         Terminal.OpenTerminalAdmin();
+        // Open returns as the terminal reports idle; the service handles that report just after,
+        // and a command sent before it would be taken as done by it.
+        System.Threading.Thread.Sleep(500);
         BaxiCtrl.Outcomes = outcomes;
         Kiosk.TakeScripts();
     }
