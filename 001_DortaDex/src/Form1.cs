@@ -239,11 +239,15 @@ namespace DortaDex
                 {
                     _webclient.DownloadProgressChanged += new global::System.Net.DownloadProgressChangedEventHandler(this.ProgressChanged);
                     _webclient.DownloadFileCompleted += new global::System.ComponentModel.AsyncCompletedEventHandler(this.DownloadComplete);
-                    _webclient.DownloadFile(new global::System.Uri("https://" + hostname + global::System.IO.Path.Combine(_file.path, _file.fileName)), global::System.IO.Path.Combine(global::System.AppDomain.CurrentDomain.BaseDirectory, ("tmp_" + _file.fileName)));
+                    _webclient.DownloadFile(new global::System.Uri((new Config().useHttps ? "https://" : "http://") + hostname + global::System.IO.Path.Combine(_file.path, _file.fileName)), global::System.IO.Path.Combine(global::System.AppDomain.CurrentDomain.BaseDirectory, ("tmp_" + _file.fileName)));
                 }
             }
             catch (global::System.Exception ex)
             {
+                this.BeginInvoke(new global::System.Windows.Forms.MethodInvoker(() =>
+                    {
+                        this.txtLog.AppendText("Error downloading file: " + _file.fileName + ", " + ex.Message + "\r\n");
+                    }));
                 return false;
             }
             this.BeginInvoke(new global::System.Windows.Forms.MethodInvoker(() =>
@@ -266,6 +270,7 @@ namespace DortaDex
                     }));
                 return true;
             }
+            global::System.IO.File.Delete(global::System.IO.Path.Combine(global::System.AppDomain.CurrentDomain.BaseDirectory, ("tmp_" + _file.fileName)));
             this.BeginInvoke(new global::System.Windows.Forms.MethodInvoker(() =>
                 {
                     this.Label1.Text = "Validation failed!";

@@ -634,6 +634,7 @@ namespace GalneRa.Recover
                 }
                 else
                 {
+                    cmbBoxTerminalPrinter.Items.Clear();
                     cmbBoxTerminalPrinter.Items.AddRange(configService.GetPrinters().ToArray());
 
                     // GetPrinters must return at least one entry, because index 0 on an empty list

@@ -29,7 +29,7 @@ namespace SimpleTCPGB
     /// <summary>
     /// A TCP client that writes byte frames and reads the reply to a request.
     /// </summary>
-    public class SimpleTcpClient
+    public class SimpleTcpClient : IDisposable
     {
         private const int Success = 0;
         private const int CommunicationError = 1;
@@ -128,6 +128,14 @@ namespace SimpleTCPGB
                 DropClient();
                 return Success;
             }
+        }
+
+        /// <summary>
+        /// Closes the connection, as Disconnect does.
+        /// </summary>
+        public void Dispose()
+        {
+            Disconnect();
         }
 
         /// <summary>

@@ -104,9 +104,10 @@ public class KeyboxAndHeartbeatTests
     [Fact]
     public void QueuedJobsOpenTheirBoxesAndAreReportedDone()
     {
-        Guid kiosk = Guid.NewGuid(), job11 = Guid.NewGuid(), job25 = Guid.NewGuid();
+        Guid kiosk = Guid.NewGuid(), job40 = Guid.NewGuid(), job11 = Guid.NewGuid(), job25 = Guid.NewGuid();
         JArray jobs = JArray.Parse(File.ReadAllText(QueueFile));
-        foreach (var job in new[] { Tuple.Create(job11, 11), Tuple.Create(job25, 25) })
+        // Box 40 is past the four clusters: that job is dropped and does not hold up the others.
+        foreach (var job in new[] { Tuple.Create(job40, 40), Tuple.Create(job11, 11), Tuple.Create(job25, 25) })
         {
             jobs.Add(new JObject { { "ID", job.Item1 }, { "KioskID", kiosk }, { "BoxNumber", job.Item2 }, { "BoxInventoryID", Guid.NewGuid() },
                 { "IsOpen", false }, { "Status", 0 }, { "JobDate", null }, { "RequestType", 1 }, { "Created", "2024-05-01T08:30:00" } });
@@ -131,6 +132,16 @@ public class KeyboxAndHeartbeatTests
                 int unknownLocks = FlexboxLines("OPEN-NO-LOCK address=64");
                 keybox.OpenBox(32);
                 Kiosk.WaitUntil(() => FlexboxLines("OPEN-NO-LOCK address=64") > unknownLocks, 5);
+                Assert.DoesNotContain("DONE " + job40, Kiosk.ServerLog("keybox.log"));
+
+                // The server still answers the job for box 40. Once a job is in the completed
+                // queue, waiting to be reported, the next fetch does not queue it again.
+                KeyboxService idle = (KeyboxService)Activator.CreateInstance(typeof(KeyboxService), true);
+                idle.FetchQueue(null, null);
+                Assert.Equal(job40, ((BoxQueue)idle.OpenBoxQueue.Peek()).ID);
+                idle.BoxQueueCompleted.Enqueue(idle.OpenBoxQueue.Dequeue());
+                idle.FetchQueue(null, null);
+                Assert.Empty(idle.OpenBoxQueue);
             });
         }
         finally

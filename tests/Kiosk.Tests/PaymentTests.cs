@@ -211,6 +211,27 @@ public class PaymentTests : IDisposable
         }
     }
 
+    [Fact]
+    public void NightlyReconciliationGivesUpWhenTheTerminalNeverAnswers()
+    {
+        Ready("wait");
+        FieldInfo timeout = typeof(CreditcardTerminalService).GetField("reconciliationTimeout", Hidden);
+        timeout.SetValue(Terminal, 1000);
+        try
+        {
+            System.Threading.Tasks.Task nightly = System.Threading.Tasks.Task.Run(() => Kiosk.Call(Terminal, "ReconciliateTerminal"));
+            Assert.True(nightly.Wait(10000));
+            Assert.Equal(CreditcardTerminalService.TerminalAction.None, Terminal.CurrentAction);
+        }
+        finally
+        {
+            timeout.SetValue(Terminal, 300000);
+            int logged = Kiosk.TodaysLog("DebugLogs", "DebugLog_").Length;
+            CreditCardTerminal.Instance.CancelTransaction();
+            Kiosk.WaitUntil(() => Kiosk.TodaysLog("DebugLogs", "DebugLog_").Substring(logged).Contains("Current action: None - Result: 1"));
+        }
+    }
+
     // Runs the action with the time zone moved so that DateTime.Now has the given hour.
     private static void AtHour(int hour, Action action)
     {

@@ -35,5 +35,16 @@ public class SettingsTests
         Assert.Equal(Kiosk.Printer, stored.TerminalPrinter);
         Assert.Equal("localhost", stored.Host);
         Kiosk.WaitUntil(() => Kiosk.ServerLog("requests.log").Contains("/touch/initTouch.asp?club_id=101&samewindow=1&country=DK"));
+
+        // A club that is not a number shows the error label, keeps the panel open and saves nothing.
+        Kiosk.OnUi(() => Kiosk.Call(Kiosk.Form, "configService_ToggleConfigPanel"));
+        Kiosk.FillConfigPanel("10l", "NO", Kiosk.Printer);
+        Assert.True(Kiosk.OnUi(() => Kiosk.Get<Label>("lblConfigErrorMsg").Visible && Kiosk.Get<Panel>("pnlConfig").Visible));
+        Assert.Equal("DK", RecoverConfig.Instance.CountryISOCode);
+        Kiosk.OnUi(() =>
+        {
+            Kiosk.Get<Label>("lblConfigErrorMsg").Visible = false;
+            Kiosk.Call(Kiosk.Form, "configService_ToggleConfigPanel");
+        });
     }
 }

@@ -27,17 +27,28 @@ static class Run { [STAThread] static void Main() {
     public void UpdateRunReplacesOnlyOutdatedFilesAndStartsRecoverWithAutoInitiate()
     {
         string dir = Runs.Folder("001_DortaDex", Runs.Host);
+        // Https off in the settings and a port that serves plain http only: the files come over
+        // http as the list does.
+        string plain = Runs.Folder("001_DortaDex", Runs.Host + ":80");
         try
         {
-            Runs.Recorder(Path.Combine(dir, "GalneRaRecover.exe"), "");
             byte[] updater = File.ReadAllBytes(Path.Combine(dir, "DortaDex.exe"));
-            File.WriteAllText(Path.Combine(dir, id + "-same.dll"), "same");
-            File.WriteAllText(Path.Combine(dir, id + "-old.dll"), "old");
-            File.WriteAllText(Path.Combine(dir, id + "-a#b"), "kept");
+            foreach (string folder in new[] { dir, plain })
+            {
+                Runs.Recorder(Path.Combine(folder, "GalneRaRecover.exe"), "");
+                File.WriteAllText(Path.Combine(folder, id + "-same.dll"), "same");
+                File.WriteAllText(Path.Combine(folder, id + "-old.dll"), "old");
+                File.WriteAllText(Path.Combine(folder, id + "-a#b"), "kept");
+            }
             ReleaseWithTraps("DortaDex.exe", "newer updater", id + "-same.dll", "same", id + "-old.dll", "new");
+            string settings = Path.Combine(plain, "RecoverConfig.xml");
+            File.WriteAllText(settings, File.ReadAllText(settings).Replace("<UseHttps>true<", "<UseHttps>false<"));
 
+            Process overHttp = Runs.Start(plain, "DortaDex.exe autoInitiate");
             Runs.Finish(Runs.Start(dir, "DortaDex.exe autoInitiate"), 60);
+            Runs.Finish(overHttp, 30);
 
+            Assert.Equal("new", File.ReadAllText(Path.Combine(plain, id + "-old.dll")));
             Assert.Equal("new", File.ReadAllText(Path.Combine(dir, id + "-old.dll")));
             Assert.False(File.Exists(Path.Combine(dir, "tmp_" + id + "-old.dll")));
             Assert.Equal(updater, File.ReadAllBytes(Path.Combine(dir, "DortaDex.exe")));
@@ -45,6 +56,7 @@ static class Run { [STAThread] static void Main() {
             Assert.Equal("kept", File.ReadAllText(Path.Combine(dir, id + "-a#b")));
             string requests = Kiosk.ServerLog("requests.log");
             Assert.Contains("GET /release/" + id + "-old.dll 200 https://", requests);
+            Assert.Contains("GET /release/" + id + "-old.dll 200 http://", requests);
             Assert.DoesNotContain(id + "-same.dll 200", requests);
             Assert.Equal("autoInitiate\n", Runs.Started(dir));
         }
@@ -52,6 +64,7 @@ static class Run { [STAThread] static void Main() {
         {
             Runs.Release();
             Runs.Delete(dir);
+            Runs.Delete(plain);
         }
     }
 

@@ -25,17 +25,19 @@ namespace GalneRa.Recover.Classes
         {
             try
             {
-                Ping myPing = new Ping();
-                string host = "google.com";
-                byte[] buffer = new byte[32];
-                int timeout = 3000;
-                PingOptions pingOptions = new PingOptions();
-                // A failed lookup or send throws and is logged; a reply without Success returns
-                // false.
-                PingReply reply = myPing.Send(host, timeout, buffer, pingOptions);
-                if (reply.Status == IPStatus.Success)
+                using (Ping myPing = new Ping())
                 {
-                    return true;
+                    string host = "google.com";
+                    byte[] buffer = new byte[32];
+                    int timeout = 3000;
+                    PingOptions pingOptions = new PingOptions();
+                    // A failed lookup or send throws and is logged; a reply without Success
+                    // returns false.
+                    PingReply reply = myPing.Send(host, timeout, buffer, pingOptions);
+                    if (reply.Status == IPStatus.Success)
+                    {
+                        return true;
+                    }
                 }
             }
             catch (Exception e)

@@ -43,23 +43,27 @@ namespace GalneRa.Recover.Classes
                 try
                 {
                     printFont = new System.Drawing.Font("courier new", 8, FontStyle.Bold);
-                    PrintDocument pd = new PrintDocument();
-                    pd.PrintPage += new PrintPageEventHandler(pd_PrintPage);
-                    // PaperSize is in hundredths of an inch: 283 x 500 is about 2.83 by 5 inches,
-                    // roughly 72 mm wide.
-                    pd.DefaultPageSettings.PaperSize = new PaperSize("recieptPaper", 283, 500);
-                    pd.DefaultPageSettings.Margins = new Margins(0, 0, 20, 20);
-                    // StandardPrintController prints without showing the default progress dialog.
-                    pd.PrintController = new StandardPrintController();
-                    pd.PrinterSettings.PrinterName = printer;
+                    using (PrintDocument pd = new PrintDocument())
+                    {
+                        pd.PrintPage += new PrintPageEventHandler(pd_PrintPage);
+                        // PaperSize is in hundredths of an inch: 283 x 500 is about 2.83 by 5
+                        // inches, roughly 72 mm wide.
+                        pd.DefaultPageSettings.PaperSize = new PaperSize("recieptPaper", 283, 500);
+                        pd.DefaultPageSettings.Margins = new Margins(0, 0, 20, 20);
+                        // StandardPrintController prints without showing the default progress
+                        // dialog.
+                        pd.PrintController = new StandardPrintController();
+                        pd.PrinterSettings.PrinterName = printer;
 
-                    pd.Print();
+                        pd.Print();
+                    }
                 }
                 finally
                 {
-                    // The reader is closed even when Print fails, and the exception still reaches
-                    // the caller.
+                    // The reader and font are released even when Print fails, and the exception
+                    // still reaches the caller.
                     streamToPrint.Close();
+                    printFont.Dispose();
                 }
             }
             catch (Exception)

@@ -66,8 +66,8 @@ namespace GalneRa.Recover.Classes
 
 
         /// <summary>
-        /// Only Baxi_OnLocalMode sets this to true, on the idle result. Close sets it back to
-        /// false.
+        /// Only Baxi_OnLocalMode sets this to true, on the idle result. Close and a lost
+        /// connection (7011) set it back to false.
         /// </summary>
         public bool IsOpen;
         /// <summary>
@@ -168,9 +168,9 @@ namespace GalneRa.Recover.Classes
 
         public void setVendorInfo(string macAdd, int clubID, decimal version)
         {
-            // Example: version 1.5, clubID 42, macAdd "AA-BB" gives "GOL;GBR;1.5;42/AA-BB;".
-            // decimal.ToString() uses the current culture, so the separator may be a comma.
-            Baxi.VendorInfoExtended = "GOL;GBR;" + version.ToString() + ";" + clubID.ToString() + "/" + macAdd + ";";
+            // Example: version 1.5, clubID 42, macAdd "AA-BB" gives "GOL;GBR;1.5;42/AA-BB;". The
+            // version always has a dot, whatever the current culture.
+            Baxi.VendorInfoExtended = "GOL;GBR;" + version.ToString(CultureInfo.InvariantCulture) + ";" + clubID.ToString() + "/" + macAdd + ";";
         }
 
         string getVendorInfo
@@ -545,7 +545,7 @@ namespace GalneRa.Recover.Classes
             {
                 LogHandler.Instance.Log(ex, "CreditCardTerminal.Baxi_OnLocalMode");
             }
-            TerminalOnLocalMode(args);
+            TerminalOnLocalMode?.Invoke(args);
         }
         void Baxi_OnStdRsp(object sender, BBS.BAXI.StdRspReceivedArgs args)
         {
@@ -563,7 +563,7 @@ namespace GalneRa.Recover.Classes
         private void Baxi_OnError(object sender, BaxiErrorEventArgs args)
         {
             // 7102 only releases the Open wait and is not forwarded. 7011 both releases it and is
-            // forwarded. IsOpen is not changed here in any case.
+            // forwarded, and marks the connection closed so the next Open opens it again.
             switch (args.ErrorCode)
             {
                 case ErrorOpenTimeout:
@@ -582,6 +582,7 @@ namespace GalneRa.Recover.Classes
                     }
                     break;
                 case ErrorConnectionLost:
+                    IsOpen = false;
                     OpenComplete.Set();
                     if (TerminalCommunicationError != null)
                     {

@@ -101,7 +101,7 @@ namespace GalneRa.Recover.Classes
                 {
                     daysBack = -1 * daysBack;
 
-                    DateTime dtDaysBack = DateTime.Now.AddDays(daysBack);
+                    DateTime dtDaysBack = DateTime.UtcNow.AddDays(daysBack);
                     if (Directory.Exists(filePartialPath))
                     {
                         string[] files = Directory.GetFiles(filePartialPath);

@@ -92,7 +92,7 @@ namespace GalneRa.Recover.Classes
                 try
                 {
                     hoursOldtoKeepLogs = (-1 * hoursOldtoKeepLogs);
-                    DateTime dt = DateTime.Now.AddHours(hoursOldtoKeepLogs);
+                    DateTime dt = DateTime.UtcNow.AddHours(hoursOldtoKeepLogs);
 
                     if (Directory.Exists(filePartialPath))
                     {

@@ -46,8 +46,8 @@ namespace GalneRa.Recover.Services
             timerPullStatus.Stop();
             StopPaymentTimer();
             CreditCardTerminal.Instance.CancelTransaction();
-            TerminalMessage("Betalings timeout");
-            TransactionComplete(false, "");
+            TerminalMessage?.Invoke("Betalings timeout");
+            TransactionComplete?.Invoke(false, "");
         }
 
         private void StopPaymentTimer()
@@ -242,11 +242,11 @@ namespace GalneRa.Recover.Services
 
             // When configured, the last transaction is annulled right after opening. Its outcome
             // arrives through the local mode or communication error handlers under the
-            // Cancellation action.
+            // Cancellation action, which is set before the request so a quick answer finds it.
             if (RecoverConfig.Instance.CancelLastTransaction)
             {
-                CreditCardTerminal.Instance.AnnulTransaction();
                 currentAction = TerminalAction.Cancellation;
+                CreditCardTerminal.Instance.AnnulTransaction();
             }
 
             StartAutomaticReconciliation();
@@ -344,9 +344,9 @@ namespace GalneRa.Recover.Services
                 currentAction = TerminalAction.Cancellation;
                 // Blocks the calling thread for one second before the annul request.
                 Thread.Sleep(1000);
-                SetErrorMessage(TranslateHandler.Instance.Translate("canceling_transaction", "Canceling transaction", "recover_", ""), false, false, 0);
+                SetErrorMessage?.Invoke(TranslateHandler.Instance.Translate("canceling_transaction", "Canceling transaction", "recover_", ""), false, false, 0);
                 CreditCardTerminal.Instance.AnnulTransaction();
-                SetErrorMessage(TranslateHandler.Instance.Translate("the_transaction_has_been_canceled", "The transaction has been canceled", "recover_", ""), true, true, 20);
+                SetErrorMessage?.Invoke(TranslateHandler.Instance.Translate("the_transaction_has_been_canceled", "The transaction has been canceled", "recover_", ""), true, true, 20);
                 _cancelTransaction = false;
 
                 BrowserService.Instance.setUrl("/touch/booking/payment/error.asp?errorCode=2");
@@ -650,7 +650,7 @@ namespace GalneRa.Recover.Services
                         {
                             try
                             {
-                                TerminalMessage(TranslateHandler.Instance.Translate("please_wait_while_we_are_attempting_communication_with_galnera", "Please wait, while we are attempting communication with GalneRa", "recover_"));
+                                TerminalMessage?.Invoke(TranslateHandler.Instance.Translate("please_wait_while_we_are_attempting_communication_with_galnera", "Please wait, while we are attempting communication with GalneRa", "recover_"));
                                 this.TransactionResult = args.Result;
                                 this.StanAuth = args.StanAuth;
                                 this.CardIssuer = args.CardIssuerName;
@@ -791,14 +791,14 @@ namespace GalneRa.Recover.Services
                     case 5:
                         {
                             CancelTransaction();
-                            TransactionComplete(false, this.Reciept);
+                            TransactionComplete?.Invoke(false, this.Reciept);
                         }
                         break;
                     case 2:
                         {
                             BrowserService.Instance.BrowserCallback("DKEXECallback", new object[] { TransactionResult.ToString(), this.Reciept, this.StanAuth, this.CardIssuer});
                             currentAction = TerminalAction.None;
-                            TransactionComplete(true, this.Reciept);
+                            TransactionComplete?.Invoke(true, this.Reciept);
                         }
                         break;
                 }
@@ -807,7 +807,7 @@ namespace GalneRa.Recover.Services
             else
             {
                 CancelTransaction();
-                TransactionComplete(false, this.Reciept);
+                TransactionComplete?.Invoke(false, this.Reciept);
             }
             // Incremented after every tick, including the one that cancels.
             counterPullStatus++;
@@ -922,6 +922,14 @@ namespace GalneRa.Recover.Services
 
         private System.Timers.Timer reconciliationTimer;
         private AutoResetEvent reconciliationResetEvent = new AutoResetEvent(false);
+        /// <summary>
+        /// How long the nightly reconciliation waits for the terminal's done report: 5 minutes.
+        /// </summary>
+        private int reconciliationTimeout = 300000;
+        /// <summary>
+        /// Kept here so the one-shot update timer is not collected before it fires.
+        /// </summary>
+        private System.Threading.Timer updateTimer;
 
         private bool reconciliationDone;
 
@@ -932,6 +940,8 @@ namespace GalneRa.Recover.Services
         private void StartAutomaticReconciliation()
         {
             DebugLog.Log("Automatic reconciliation started", "CreditcardTerminalService.StartAutomaticReconciliation");
+            // A timer from an earlier open is released, so only one keeps firing.
+            reconciliationTimer?.Dispose();
             reconciliationTimer = new System.Timers.Timer();
             // Interval of 1,800,000 ms, which is 30 minutes.
             reconciliationTimer.Interval = 1800000; //30 minutter
@@ -960,9 +970,9 @@ namespace GalneRa.Recover.Services
             {
                 DebugLog.Log("Starting automatic reconciliation", "CreditcardTerminalService.ReconciliationTimer_Elapsed");
                 ReconciliateTerminal();
-                // Set only after ReconciliateTerminal returns, which is after the done event. The
-                // update callback checks this flag 60 seconds later, so only the nightly run leads
-                // to a software update.
+                // Set only after ReconciliateTerminal returns, after the done event or the
+                // timeout. The update callback checks this flag 60 seconds later, so only the
+                // nightly run leads to a software update.
                 reconciliationDone = true;
             }
             else
@@ -983,11 +993,10 @@ namespace GalneRa.Recover.Services
                 currentAction = TerminalAction.Reconciliation;
                 CreditCardTerminal.Instance.Reconciliation();
 
-                // Released only by Reconciliaticon_Done, which runs when the terminal reports
-                // local mode during a Reconciliation with result 0 or 1. There is no timeout, so
-                // this timer thread stays blocked until then, while holding the lock on
-                // CreditCardTerminal.Instance.
-                reconciliationResetEvent.WaitOne();
+                // Released by Reconciliaticon_Done, which runs when the terminal reports local
+                // mode during a Reconciliation with result 0 or 1, or after the timeout, so an
+                // other result or a silent terminal does not keep this thread and the lock.
+                reconciliationResetEvent.WaitOne(reconciliationTimeout);
 
                 DebugLog.Log("Terminal action set to None", "CreditcardTerminalService.ReconciliateTerminal");
                 currentAction = TerminalAction.None;
@@ -1006,7 +1015,7 @@ namespace GalneRa.Recover.Services
             // fires once. A reconciliation started through Reconciliation() leaves
             // reconciliationDone false unless the nightly run set it, so it does not trigger an
             // update.
-            System.Threading.Timer updateTimer = new System.Threading.Timer((object updateFunction) =>
+            updateTimer = new System.Threading.Timer((object updateFunction) =>
             {
                 if (reconciliationDone)
                 {

@@ -146,13 +146,12 @@ namespace GalneRa.Recover.Services
         // Cleans up the connetion
         public void Dispose()
         {
-            // Dispose closes and drops the client only while connected. Otherwise the client is
-            // kept.
+            // Closes the connection when it is open, then disposes the client in either case.
             if (IsConnected())
             {
                 CloseComm();
-                client = null;
             }
+            client.Dispose();
         }
 
         /// <summary>

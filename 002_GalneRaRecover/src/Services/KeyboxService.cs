@@ -591,11 +591,18 @@ namespace GalneRa.Recover.Services
                     {
                         lock (OpenBoxQueue.SyncRoot)
                         {
-                            // Drops jobs whose ID is already queued, so a job the server returns
-                            // again is not added twice.
+                            // Drops jobs whose ID is already queued, or opened and waiting to be
+                            // reported, so a job the server returns again is not added twice.
                             foreach (BoxQueue job in OpenBoxQueue)
                             {
                                 result.Data.RemoveAll(o => o.ID == job.ID);
+                            }
+                            lock (BoxQueueCompleted.SyncRoot)
+                            {
+                                foreach (BoxQueue job in BoxQueueCompleted)
+                                {
+                                    result.Data.RemoveAll(o => o.ID == job.ID);
+                                }
                             }
 
                             if (result.Data.Count > 0)
@@ -674,9 +681,17 @@ namespace GalneRa.Recover.Services
                             BoxQueue job = (BoxQueue)OpenBoxQueue.Peek();
                             // A pending job first polls the cluster holding its box. The open is
                             // sent from StatusCallback when that reply arrives. A box number the
-                            // clusters cannot hold gives controller 0, so GetStatus(-1) throws
-                            // IndexOutOfRangeException, which the catch below logs.
+                            // clusters cannot hold gives controller 0: that job is dropped, so it
+                            // does not block the queue.
                             CurrentBoxCluster = BoxNumberToController(job.BoxNumber);
+                            if (CurrentBoxCluster == 0)
+                            {
+                                DebugLog.Log("Dropping job for unknown box: " + job.BoxNumber.ToString(), "KeyboxService.SendCommand");
+                                OpenBoxQueue.Dequeue();
+                                CurrentBoxCluster = 1;
+                                CurrentAssignmet = (int)Assignment.Idle;
+                                return;
+                            }
                             GetStatus(Convert.ToInt16(CurrentBoxCluster - 1)); //FlexBox use zero-based addressing!
 
                             // After the open request, polling continues from the next cluster.
@@ -710,12 +725,18 @@ namespace GalneRa.Recover.Services
         /// </summary>
         private void UploadCompletedQueue(object sender, ElapsedEventArgs e)
         {
-            // One job per tick, oldest first.
-            if (!IsUploadQueueRunning)
+            // One job per tick, oldest first. The flag is tested and set under the queue's lock, so
+            // overlapping ticks cannot both upload and dequeue.
+            bool running;
+            lock (BoxQueueCompleted.SyncRoot)
+            {
+                running = IsUploadQueueRunning;
+                IsUploadQueueRunning = true;
+            }
+            if (!running)
             {
                 try
                 {
-                    IsUploadQueueRunning = true;
                     BoxQueue job = null;
                     lock (BoxQueueCompleted.SyncRoot)
                     {

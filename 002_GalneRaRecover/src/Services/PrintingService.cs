@@ -159,9 +159,10 @@ namespace GalneRa.Recover.Services
             try
             {
                 using (System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher("SELECT * FROM Win32_Printer"))
+                using (System.Management.ManagementObjectCollection printers = searcher.Get())
                 {
 
-                    foreach (var printer in searcher.Get())
+                    foreach (var printer in printers)
                     {
 
                         // The WMI entry is matched on ConfigService's printer name, while the
@@ -231,8 +232,15 @@ namespace GalneRa.Recover.Services
 
             // Handlers run and the terminal closes only when the status changes. A printer that
             // stays Offline closes the terminal once, not on every poll. For polls, the handlers
-            // run on a timer thread-pool thread.
-            if (CurrentPrinterStatus != result)
+            // run on a timer thread-pool thread. The status is compared and stored under one lock,
+            // so two checks at once report a change once.
+            bool changed;
+            lock (printerTimer)
+            {
+                changed = CurrentPrinterStatus != result;
+                CurrentPrinterStatus = result;
+            }
+            if (changed)
             {
                 if (PrinterStatusChanged != null)
                 {
@@ -251,7 +259,6 @@ namespace GalneRa.Recover.Services
                 printerTimer.Start();
             }
 
-            CurrentPrinterStatus = result;
             return result;
         }
 

@@ -17,8 +17,8 @@ namespace GalneRa.Recover.Services
 
         /// <summary>
         /// Returns false and brings the "GalneRa Recover" window forward if the named mutex
-        /// exists. Any exception from OpenExisting counts as first instance. The static field keeps
-        /// the owned mutex referenced for the process lifetime.
+        /// exists. When OpenExisting throws, true is returned only if this process created and
+        /// owns the mutex. The static field keeps the mutex referenced for the process lifetime.
         /// </summary>
         public bool SingleInstance()
         {
@@ -30,8 +30,8 @@ namespace GalneRa.Recover.Services
             }
             catch
             {
-                StartUpService._mutex = new Mutex(true, "GalneRa Recover");
-                return true;
+                StartUpService._mutex = new Mutex(true, "GalneRa Recover", out bool createdNew);
+                return createdNew;
             }
         }
 

@@ -269,6 +269,11 @@ namespace GalneRa.Recover.Services
                     ++loops;
                 }
             }
+            // A download that failed every check leaves no temporary file behind.
+            if (!success && File.Exists(tmpPath))
+            {
+                File.Delete(tmpPath);
+            }
         }
 
         private void client_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
