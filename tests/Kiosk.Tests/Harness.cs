@@ -162,7 +162,15 @@ public static class Kiosk
     public static string TodaysLog(string folder, string prefix)
     {
         string path = Path.Combine(BaseDir, folder, prefix + DateTime.Now.ToString("yyyy-MM-dd") + ".log");
-        return File.Exists(path) ? File.ReadAllText(path) : "";
+        if (!File.Exists(path))
+        {
+            return "";
+        }
+        // Read with the file shared for writing, so a log write of the program never fails on it.
+        using (StreamReader reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+        {
+            return reader.ReadToEnd();
+        }
     }
 
     private class ScriptWriter : TextWriter
