@@ -142,7 +142,7 @@ namespace DortaDex
                         {
                             if ((_retry <= 3))
                             {
-                                if (this.downloadFile(_file, (_filesToDownload.Count - 1), _fileNo, _retry, _cfg.hostname) == true)
+                                if (this.downloadFile(_file, (_filesToDownload.Count - 1), _fileNo, _retry, _protocol, _cfg.hostname) == true)
                                 {
                                     _downloadSuccess = false;
                                 }
@@ -209,7 +209,7 @@ namespace DortaDex
             global::System.Environment.Exit(1);
         }
 
-        private bool downloadFile(GalneRa.Recover.Terminal.UpdaterFile _file, int noOfFiles, int fileNo, int retry, string hostname)
+        private bool downloadFile(GalneRa.Recover.Terminal.UpdaterFile _file, int noOfFiles, int fileNo, int retry, string protocol, string hostname)
         {
             this.BeginInvoke(new global::System.Windows.Forms.MethodInvoker(() =>
                 {
@@ -239,7 +239,7 @@ namespace DortaDex
                 {
                     _webclient.DownloadProgressChanged += new global::System.Net.DownloadProgressChangedEventHandler(this.ProgressChanged);
                     _webclient.DownloadFileCompleted += new global::System.ComponentModel.AsyncCompletedEventHandler(this.DownloadComplete);
-                    _webclient.DownloadFile(new global::System.Uri((new Config().useHttps ? "https://" : "http://") + hostname + global::System.IO.Path.Combine(_file.path, _file.fileName)), global::System.IO.Path.Combine(global::System.AppDomain.CurrentDomain.BaseDirectory, ("tmp_" + _file.fileName)));
+                    _webclient.DownloadFile(new global::System.Uri(protocol + hostname + global::System.IO.Path.Combine(_file.path, _file.fileName)), global::System.IO.Path.Combine(global::System.AppDomain.CurrentDomain.BaseDirectory, ("tmp_" + _file.fileName)));
                 }
             }
             catch (global::System.Exception ex)
