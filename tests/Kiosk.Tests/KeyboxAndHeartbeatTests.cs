@@ -39,7 +39,7 @@ public class KeyboxAndHeartbeatTests
 
         Assert.Equal("requestMachineProfile();", Kiosk.WaitForScript("requestMachineProfile"));
         Assert.Contains("PULSE " + guid + " TerminalConnectionOpen=" + CreditcardTerminalService.Instance.TerminalOpen
-            + " FlexBoxConnectionOpen=False Machine_Profile=" + profile + " BrowserVisible=" + Kiosk.OnUi(() => Kiosk.Form.browser2.Visible), Kiosk.ServerLog("pulses.log"));
+            + " FlexBoxConnectionOpen=False Machine_Profile=" + profile + " BrowserVisible=" + BrowserService.Instance.BrowserVisible, Kiosk.ServerLog("pulses.log"));
     }
 
     [Fact]
