@@ -8,7 +8,7 @@ set -euo pipefail
 
 STUBS="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
 ROOT="$(dirname "$STUBS")"
-OUT="$ROOT/002_GalneRaRecover/bin/Debug/net48"
+OUT="$ROOT/GalneRaRecover/bin/Debug/net48"
 # The kiosk's locker GUID; data/keybox-queue.json holds a job for it.
 KIOSK_GUID="5b7e4c2a-91d3-4f68-a2e0-6c3b8d1f0e57"
 
@@ -23,11 +23,11 @@ bash "$STUBS/setup.sh"
 export FLEXBOX_PORT="${FLEXBOX_PORT:-4001}"
 export FLEXBOX_CLUSTERS="${FLEXBOX_CLUSTERS:-4}"
 
-dotnet build -nologo -v q -clp:ErrorsOnly "$ROOT/002_GalneRaRecover/GalneRaRecover.csproj"
-dotnet build -nologo -v q -clp:ErrorsOnly "$ROOT/001_DortaDex/DortaDex.csproj"
+dotnet build -nologo -v q -clp:ErrorsOnly "$ROOT/GalneRaRecover/GalneRaRecover.csproj"
+dotnet build -nologo -v q -clp:ErrorsOnly "$ROOT/DortaDex/DortaDex.csproj"
 for f in DortaDex.exe DortaDex.exe.config; do
-    if [ -f "$ROOT/001_DortaDex/bin/Debug/net48/$f" ]; then
-        cp "$ROOT/001_DortaDex/bin/Debug/net48/$f" "$OUT/$f"
+    if [ -f "$ROOT/DortaDex/bin/Debug/net48/$f" ]; then
+        cp "$ROOT/DortaDex/bin/Debug/net48/$f" "$OUT/$f"
     fi
 done
 

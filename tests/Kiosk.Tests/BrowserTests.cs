@@ -69,7 +69,7 @@ public class BrowserTests
             // Two kiosks of their own, started as their users start them.
             for (int i = 0; i < 2; i++)
             {
-                dirs[i] = Runs.Folder("002_GalneRaRecover", hosts[i], 4242);
+                dirs[i] = Runs.Folder("GalneRaRecover", hosts[i], 4242);
                 kiosks[i] = Runs.Start(dirs[i], "GalneRaRecover.exe");
             }
             for (int i = 0; i < 2; i++)

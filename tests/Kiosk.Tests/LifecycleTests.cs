@@ -181,7 +181,7 @@ static class Run {
 
     private static string Prepare(int club)
     {
-        string dir = Runs.Folder("002_GalneRaRecover", Runs.Host, club);
+        string dir = Runs.Folder("GalneRaRecover", Runs.Host, club);
         Runs.Recorder(Path.Combine(dir, "DortaDex.exe"), "");
         Runs.Compile(Path.Combine(dir, "KioskRun.exe"), KioskRun, "System.Windows.Forms.dll", Path.Combine(dir, "GalneRaRecover.exe"));
         Runs.Release();

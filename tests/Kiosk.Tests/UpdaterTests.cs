@@ -26,10 +26,10 @@ static class Run { [STAThread] static void Main() {
     [Fact]
     public void UpdateRunReplacesOnlyOutdatedFilesAndStartsRecoverWithAutoInitiate()
     {
-        string dir = Runs.Folder("001_DortaDex", Runs.Host);
+        string dir = Runs.Folder("DortaDex", Runs.Host);
         // Https off in the settings and a port that serves plain http only: the files come over
         // http as the list does.
-        string plain = Runs.Folder("001_DortaDex", Runs.Host + ":80");
+        string plain = Runs.Folder("DortaDex", Runs.Host + ":80");
         try
         {
             byte[] updater = File.ReadAllBytes(Path.Combine(dir, "DortaDex.exe"));
@@ -71,8 +71,8 @@ static class Run { [STAThread] static void Main() {
     [Fact]
     public void UpdateRunLogsFailedChecksUnreachableServerAndMissingRecover()
     {
-        string offline = Runs.Folder("001_DortaDex", "localhost:1");
-        string noRecover = Runs.Folder("001_DortaDex", Runs.Host);
+        string offline = Runs.Folder("DortaDex", "localhost:1");
+        string noRecover = Runs.Folder("DortaDex", Runs.Host);
         try
         {
             Runs.Recorder(Path.Combine(offline, "GalneRaRecover.exe"), "");
@@ -102,7 +102,7 @@ static class Run { [STAThread] static void Main() {
     [Fact]
     public void ChangedReleaseFileStartsDortaDexAndEndsTheKiosk()
     {
-        string dir = Runs.Folder("002_GalneRaRecover", Runs.Host);
+        string dir = Runs.Folder("GalneRaRecover", Runs.Host);
         try
         {
             Runs.Recorder(Path.Combine(dir, "DortaDex.exe"), "");
@@ -123,7 +123,7 @@ static class Run { [STAThread] static void Main() {
     [Fact]
     public void NewerDortaDexIsDownloadedNotStartedAndTheTerminalOpens()
     {
-        string dir = Runs.Folder("002_GalneRaRecover", Runs.Host);
+        string dir = Runs.Folder("GalneRaRecover", Runs.Host);
         Process kiosk = null;
         try
         {
