@@ -288,7 +288,7 @@ namespace GalneRa.Recover.Classes
                 {
                     // True when Baxi.Open threw for this port. No event is then awaited and Close
                     // is not called.
-                    bool flag = false;
+                    bool openFailed = false;
                     // Reset for each port so an error Set left by the previous port does not
                     // release this port's wait.
                     OpenComplete.Reset();
@@ -315,11 +315,11 @@ namespace GalneRa.Recover.Classes
                         catch (Exception ex)
                         {
                             LogHandler.Instance.Log(ex, "CreditCardTerminal.Open");
-                            flag = true;
+                            openFailed = true;
                         }
                     }
 
-                    if (!IsOpen && !flag)
+                    if (!IsOpen && !openFailed)
                     {
                         OpenComplete.WaitOne();
                     }
@@ -333,7 +333,7 @@ namespace GalneRa.Recover.Classes
                     }
                     else
                     {
-                        if (!flag)
+                        if (!openFailed)
                         {
                             // Closes the failed port before the next iteration points BaxiCtrl at
                             // a different one.
@@ -354,16 +354,15 @@ namespace GalneRa.Recover.Classes
 
         public int Close()
         {
-            int num = 0;
+            int result = 0;
             try
             {
                 // Returns BaxiCtrl's result, or 0 if Close threw.
-                num = Baxi.Close();
+                result = Baxi.Close();
                 DebugLog.Log("Terminal status: Closed", "CreditCardTerminal.Closed");
             }
             catch (COMException ex)
             {
-                int errorCode = ex.ErrorCode;
                 LogHandler.Instance.Log(ex, "CreditCardTerminal.Close");
             }
             catch (Exception ex2)
@@ -372,7 +371,7 @@ namespace GalneRa.Recover.Classes
             }
             // Cleared even when Close threw, so the next Open makes a full new attempt.
             IsOpen = false;
-            return num;
+            return result;
         }
 
         public void GetLastTransaction()
@@ -414,8 +413,7 @@ namespace GalneRa.Recover.Classes
             transferAmountArgs.AuthCode = "";
             // Returns BaxiCtrl's result unchanged. Amount is passed through as given, and the
             // second and third amounts are always 0.
-            int result = this.Baxi.TransferAmount(transferAmountArgs);
-            return result;
+            return this.Baxi.TransferAmount(transferAmountArgs);
         }
 
         public int AnnulTransaction()

@@ -428,7 +428,7 @@ namespace GalneRa.Recover.Services
                 }
 
                 DebugLog.Log("Instance_TerminalCommunicationError", "Error from Baxi. ErrorCode: " + args.ErrorCode + " Error msg: " + args.ErrorString + " Terminal action: " + this.currentAction.ToString());
-                string aba = "";
+                string errorMessage = "";
 
                 ErrorCode = args.ErrorCode;
 
@@ -438,7 +438,7 @@ namespace GalneRa.Recover.Services
                 if (args.ErrorCode >= 2111 && args.ErrorCode <= 2199)
                 {
                     TerminalOpen = false;
-                    aba = TranslateHandler.Instance.Translate("terminal_server_socket_communication_error", "Terminal server socket communication error", "recover_");
+                    errorMessage = TranslateHandler.Instance.Translate("terminal_server_socket_communication_error", "Terminal server socket communication error", "recover_");
                 }
                 else
                 {
@@ -447,120 +447,120 @@ namespace GalneRa.Recover.Services
                         case 2011:
                             {
                                 TerminalOpen = false;
-                                aba = TranslateHandler.Instance.Translate("terminal_socket_sending_communication_error", "Terminal socket sending communication error", "recover_");
+                                errorMessage = TranslateHandler.Instance.Translate("terminal_socket_sending_communication_error", "Terminal socket sending communication error", "recover_");
                             }
                             break;
                         case 2012:
                             {
                                 TerminalOpen = false;
-                                aba = TranslateHandler.Instance.Translate("terminal_socket_receiving_communication_error_", "Terminal socket_receiving communication error", "recover_");
+                                errorMessage = TranslateHandler.Instance.Translate("terminal_socket_receiving_communication_error_", "Terminal socket_receiving communication error", "recover_");
                             }
                             break;
 
                         case 2101:
                             {
-                                aba = TranslateHandler.Instance.Translate("communication_error", "Communication error", "recover_");
+                                errorMessage = TranslateHandler.Instance.Translate("communication_error", "Communication error", "recover_");
                             }
                             break;
                         case 2102:
                             {
-                                aba = TranslateHandler.Instance.Translate("communication_timeout", "Communication timeout", "recover_");
+                                errorMessage = TranslateHandler.Instance.Translate("communication_timeout", "Communication timeout", "recover_");
                             }
                             break;
                         case 2103:
                             {
-                                aba = TranslateHandler.Instance.Translate("socket_error", "Socket error", "recover_");
+                                errorMessage = TranslateHandler.Instance.Translate("socket_error", "Socket error", "recover_");
                             }
                             break;
                         case 2104:
                             {
-                                aba = TranslateHandler.Instance.Translate("message_length_error", "Message length error", "recover_");
+                                errorMessage = TranslateHandler.Instance.Translate("message_length_error", "Message length error", "recover_");
                             }
                             break;
                         case 2105:
                             {
-                                aba = TranslateHandler.Instance.Translate("message_communication_failed", "Message communication failed", "recover_");
+                                errorMessage = TranslateHandler.Instance.Translate("message_communication_failed", "Message communication failed", "recover_");
                             }
                             break;
                         case 2106:
                             {
-                                aba = TranslateHandler.Instance.Translate("connection_error", "Connection error", "recover_");
+                                errorMessage = TranslateHandler.Instance.Translate("connection_error", "Connection error", "recover_");
                             }
                             break;
                         case 6006:
                             {
-                                aba = TranslateHandler.Instance.Translate("baxi_locked", "Baxi locked", "recover_");
+                                errorMessage = TranslateHandler.Instance.Translate("baxi_locked", "Baxi locked", "recover_");
                             }
                             break;
                         case 7001:
                             {
-                                aba = TranslateHandler.Instance.Translate("unknown_error", "Unknown error", "recover_");
+                                errorMessage = TranslateHandler.Instance.Translate("unknown_error", "Unknown error", "recover_");
                             }
                             break;
 
                         case 7005:
                             {
-                                aba = TranslateHandler.Instance.Translate("open_rejected", "Open rejected", "recover_");
+                                errorMessage = TranslateHandler.Instance.Translate("open_rejected", "Open rejected", "recover_");
                             }
                             break;
 
                         case 7007:
                             {
-                                aba = TranslateHandler.Instance.Translate("obsolete_terminal_version", "Obsolete terminal version", "recover_");
+                                errorMessage = TranslateHandler.Instance.Translate("obsolete_terminal_version", "Obsolete terminal version", "recover_");
                             }
                             break;
                         case 7008:
                             {
-                                aba = TranslateHandler.Instance.Translate("no_host_contact", "No host contact", "recover_");
+                                errorMessage = TranslateHandler.Instance.Translate("no_host_contact", "No host contact", "recover_");
                             }
                             break;
                         case 7009:
                             {
-                                aba = TranslateHandler.Instance.Translate("no_response_from_terminal", "No response from terminal", "recover_");
+                                errorMessage = TranslateHandler.Instance.Translate("no_response_from_terminal", "No response from terminal", "recover_");
                             }
                             break;
                         case 7010:
                             {
-                                aba = TranslateHandler.Instance.Translate("failed_to_create_log_directory", "Failed to create log directory", "recover_");
+                                errorMessage = TranslateHandler.Instance.Translate("failed_to_create_log_directory", "Failed to create log directory", "recover_");
                             }
                             break;
                         case 7011:
                             {
-                                aba = TranslateHandler.Instance.Translate("open_io_failure", "Open IO failure", "recover_");
+                                errorMessage = TranslateHandler.Instance.Translate("open_io_failure", "Open IO failure", "recover_");
                             }
                             break;
                         case 7012:
                             {
-                                aba = TranslateHandler.Instance.Translate("unexpected_frame", "Unexpected frame", "recover_");
+                                errorMessage = TranslateHandler.Instance.Translate("unexpected_frame", "Unexpected frame", "recover_");
                             }
                             break;
                         case 7013:
                             {
-                                aba = TranslateHandler.Instance.Translate("close_rejected", "Close rejected", "recover_");
+                                errorMessage = TranslateHandler.Instance.Translate("close_rejected", "Close rejected", "recover_");
                             }
                             break;
 
                         case 7015:
                             {
-                                aba = TranslateHandler.Instance.Translate("unknown_terminal_frame", "Unknown terminal frame", "recover_");
+                                errorMessage = TranslateHandler.Instance.Translate("unknown_terminal_frame", "Unknown terminal frame", "recover_");
                             }
                             break;
                         case 7016:
                             {
                                 TerminalOpen = false;
-                                aba = TranslateHandler.Instance.Translate("Terminal_Reboot_detected", "Terminal reboot detected", "recover_");
+                                errorMessage = TranslateHandler.Instance.Translate("Terminal_Reboot_detected", "Terminal reboot detected", "recover_");
                             }
                             break;
 
                         default:
                             {
-                                aba = TranslateHandler.Instance.Translate("unknown_error", "Unknown error", "recover_") + " code: " + args.ErrorCode;
+                                errorMessage = TranslateHandler.Instance.Translate("unknown_error", "Unknown error", "recover_") + " code: " + args.ErrorCode;
                             }
                             break;
                     }
                 }
 
-                LogHandler.Instance.Log("TerminalError. ErrorCode: " + args.ErrorCode.ToString() + ", GBErrorMessage: " + aba + ", BaxiErrorMessage: " + args.ErrorString, "Instance_TerminalCommunicationError");
+                LogHandler.Instance.Log("TerminalError. ErrorCode: " + args.ErrorCode.ToString() + ", GBErrorMessage: " + errorMessage + ", BaxiErrorMessage: " + args.ErrorString, "Instance_TerminalCommunicationError");
 
                 switch (currentAction)
                 {
@@ -570,7 +570,7 @@ namespace GalneRa.Recover.Services
                             try
                             {
                                 // A missing receipt is passed on as an empty string.
-                                TransactionError(true, string.IsNullOrEmpty(this.Reciept) ? "" : Reciept, aba);
+                                TransactionError(true, string.IsNullOrEmpty(this.Reciept) ? "" : Reciept, errorMessage);
                             }
                             catch (Exception ex)
                             {
@@ -657,9 +657,9 @@ namespace GalneRa.Recover.Services
                                 // Resetting here restores the one automatic reopen for the next
                                 // transaction.
                                 RetryAttempt = 0;
-                                string banana = TouchPaymentService.Instance.CommitPayment(args.CardIssuerName, args.StanAuth);
-                                DebugLog.Log("Result from CommitPayment: " + banana, "Instance_TerminalOnLocalMode");
-                                if (banana.ToUpper() == "SUCCESS") //success
+                                string commitResult = TouchPaymentService.Instance.CommitPayment(args.CardIssuerName, args.StanAuth);
+                                DebugLog.Log("Result from CommitPayment: " + commitResult, "Instance_TerminalOnLocalMode");
+                                if (commitResult.ToUpper() == "SUCCESS") //success
                                 {
                                     //Run callback directly
                                     BrowserService.Instance.BrowserCallback("DKEXECallback", new object[] {args.Result.ToString(), this.Reciept, args.StanAuth, args.CardIssuerName});
@@ -1015,7 +1015,7 @@ namespace GalneRa.Recover.Services
             // fires once. A reconciliation started through Reconciliation() leaves
             // reconciliationDone false unless the nightly run set it, so it does not trigger an
             // update.
-            updateTimer = new System.Threading.Timer((object updateFunction) =>
+            updateTimer = new System.Threading.Timer((object state) =>
             {
                 if (reconciliationDone)
                 {
