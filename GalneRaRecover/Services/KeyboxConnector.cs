@@ -15,15 +15,15 @@ namespace GalneRa.Recover.Services
         /// Frame bytes. A command goes out as STX, address, task, ETX, checksum, and a reply
         /// carries its address at index 1 and its type at index 2.
         /// </summary>
-        private byte STX = (byte)2;
-        private byte ETX = (byte)3;
-        private byte GetStatusCode = (byte)48;
-        private byte OpenCode = (byte)49;
-        private byte StatusResponse = (byte)53;
-        private byte BoardErrorResponse = (byte)54;
+        private byte STX = 2;
+        private byte ETX = 3;
+        private byte GetStatusCode = 48;
+        private byte OpenCode = 49;
+        private byte StatusResponse = 53;
+        private byte BoardErrorResponse = 54;
 
         //Cluster adresses in connection
-        private byte[] CUAdressList = new byte[] { Convert.ToByte(0), Convert.ToByte(16), Convert.ToByte(32), Convert.ToByte(48), Convert.ToByte(64), Convert.ToByte(80), Convert.ToByte(96), Convert.ToByte(112) };
+        private byte[] CUAdressList = new byte[] { 0, 16, 32, 48, 64, 80, 96, 112 };
         
         /// <summary>
         /// Constructor, sets up the TCP client
@@ -68,9 +68,8 @@ namespace GalneRa.Recover.Services
                         return;
                     }
 
-                    // This connector always reports 0, which is KeyboxStatus_Success in
-                    // KeyboxService.
-                    RecieveStatusEvent(0, controller, iLockStatus, iUsedStatus);
+                    // This connector always reports success.
+                    RecieveStatusEvent(KeyboxService.KeyboxStatus_Success, controller, iLockStatus, iUsedStatus);
                 }
                 else if (e.Data[2] == BoardErrorResponse)
                 {
@@ -214,8 +213,8 @@ namespace GalneRa.Recover.Services
             }
             else
             {
-                // If not connected return code 3, "no connection" equiavlent
-                return 3;
+                // If not connected return the "no connection" code
+                return KeyboxService.KeyboxStatus_CommunicationClosed;
             }
         }
 

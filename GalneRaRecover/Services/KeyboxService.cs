@@ -27,7 +27,7 @@ namespace GalneRa.Recover.Services
         public const int KeyboxStatus_CommunicationError = 1;
         public const int KeyboxStatus_CommunicationTimeout = 2;
         /// <summary>
-        /// 3 matches the code KeyboxConnector returns when it is not connected.
+        /// KeyboxConnector returns this code when it is not connected.
         /// </summary>
         public const int KeyboxStatus_CommunicationClosed = 3;
         public const int KeyboxStatus_UnabletoSendRequest = 4;
@@ -424,9 +424,6 @@ namespace GalneRa.Recover.Services
             // are logged and dropped.
             if (CurrentAssignmet == (int)Assignment.GettingStatus || CurrentAssignmet == (int)Assignment.OpeningBox)
             {
-                int iLockStatus = ALockStatus;
-                int iUsedStatus = AUsedStatus;
-
                 // The connector shown always passes 0. The failure branch applies only to other
                 // callers.
                 if (iRet == KeyboxStatus_Success)
@@ -459,7 +456,7 @@ namespace GalneRa.Recover.Services
                         CurrentAssignmet = (int)Assignment.Idle;
                     }
 
-                    SetStatusResult(iController, iLockStatus, iUsedStatus);
+                    SetStatusResult(iController, ALockStatus, AUsedStatus);
                 }
                 else
                 {
@@ -528,18 +525,18 @@ namespace GalneRa.Recover.Services
             // The same list objects are locked in FetchQueue while it copies them.
             lock (ArrayBoxLockedState)
             {
-                List<int> ChannnelCellCell = ArrayStatus.GetRange(0, 8);
-                for (int kk = 0; kk < 8; kk++)
+                List<int> clusterLockedState = ArrayStatus.GetRange(0, 8);
+                for (int box = 0; box < 8; box++)
                 {
-                    ArrayBoxLockedState[kk + iBase] = ChannnelCellCell[kk];
+                    ArrayBoxLockedState[box + iBase] = clusterLockedState[box];
                 }
             }
             lock (ArrayBoxUsedState)
             {
-                List<int> ChannnelCellUsed = ArrayUsed.GetRange(0, 8);
-                for (int kk = 0; kk < 8; kk++)
+                List<int> clusterUsedState = ArrayUsed.GetRange(0, 8);
+                for (int box = 0; box < 8; box++)
                 {
-                    ArrayBoxUsedState[kk + iBase] = ChannnelCellUsed[kk];
+                    ArrayBoxUsedState[box + iBase] = clusterUsedState[box];
                 }
             }
 
