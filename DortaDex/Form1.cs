@@ -8,7 +8,7 @@ namespace DortaDex
         
         private int ticks = 100;
         
-        private object autoInitiate = false;
+        private bool autoInitiate = false;
         private global::System.ComponentModel.IContainer components;
 
         [global::System.Runtime.CompilerServices.AccessedThroughProperty("ProgressBar1")]
@@ -56,16 +56,14 @@ namespace DortaDex
         
         private void ProgressChanged(object sender, global::System.Net.DownloadProgressChangedEventArgs e)
         {
-            double _receive = double.Parse(e.BytesReceived.ToString());
-            double _total = double.Parse(e.TotalBytesToReceive.ToString());
-            double _percentage = ((_receive / _total) * 100);
-            this.ProgressBar1.Value = int.Parse(global::System.Math.Truncate(_percentage).ToString());
+            double _percentage = (((double)e.BytesReceived / e.TotalBytesToReceive) * 100);
+            this.ProgressBar1.Value = (int)global::System.Math.Truncate(_percentage);
         }
         
         private void DownloadComplete(object sender, global::System.ComponentModel.AsyncCompletedEventArgs e)
         {
             global::System.Diagnostics.ProcessStartInfo info = new global::System.Diagnostics.ProcessStartInfo(global::System.IO.Path.Combine(global::System.AppDomain.CurrentDomain.BaseDirectory, "GalneRaRecover.exe"));
-            if (global::Microsoft.VisualBasic.CompilerServices.Conversions.ToBoolean(this.autoInitiate))
+            if (this.autoInitiate)
             {
                 info.Arguments = "autoInitiate";
             }
@@ -79,7 +77,7 @@ namespace DortaDex
         {
             this.ticks = (this.ticks - 1);
             double _percentage = (((100 - this.ticks) / 100d) * 100d);
-            this.ProgressBar1.Value = int.Parse(global::System.Math.Truncate(_percentage).ToString());
+            this.ProgressBar1.Value = (int)global::System.Math.Truncate(_percentage);
             if ((this.ticks == 0))
             {
                 this.ProgressBar1.Value = 100;
@@ -97,17 +95,17 @@ namespace DortaDex
                 {
                     this.Label1.Text = "Getting list of files to download...";
                 }));
-            GalneRa.Recover.Terminal.Updater_v3 _terminalRecover = new GalneRa.Recover.Terminal.Updater_v3();
+            GalneRa.Recover.Terminal.Updater_v3 _updater = new GalneRa.Recover.Terminal.Updater_v3();
             string _protocol = "http://";
             if (_cfg.useHttps)
             {
                 _protocol = "https://";
             }
-            _terminalRecover.Url = _protocol + _cfg.hostname + "/web/services/webservice/2.0/Recover/Updater_v3.asmx";
+            _updater.Url = _protocol + _cfg.hostname + "/web/services/webservice/2.0/Recover/Updater_v3.asmx";
             GalneRa.Recover.Terminal.UpdaterFile[] _list = null;
             try
             {
-                _list = _terminalRecover.GetListToDownload();
+                _list = _updater.GetListToDownload();
             }
             catch (global::System.Net.WebException _webexp)
             {
@@ -137,14 +135,14 @@ namespace DortaDex
                     {
                         int _retry = 0;
                         _retries.TryGetValue(_file.fileName, out _retry);
-                        bool _downloadSuccess = true;
-                        while ((_downloadSuccess == true))
+                        bool _downloading = true;
+                        while (_downloading)
                         {
                             if ((_retry <= 3))
                             {
                                 if (this.downloadFile(_file, (_filesToDownload.Count - 1), _fileNo, _retry, _protocol, _cfg.hostname) == true)
                                 {
-                                    _downloadSuccess = false;
+                                    _downloading = false;
                                 }
                                 else
                                 {
@@ -161,7 +159,7 @@ namespace DortaDex
                             }
                             else
                             {
-                                _downloadSuccess = false;
+                                _downloading = false;
                             }
                         }
                     }
@@ -184,7 +182,7 @@ namespace DortaDex
             if (global::System.IO.File.Exists(global::System.IO.Path.Combine(global::System.AppDomain.CurrentDomain.BaseDirectory, "GalneRaRecover.exe")))
             {
                 global::System.Diagnostics.ProcessStartInfo info = new global::System.Diagnostics.ProcessStartInfo(global::System.IO.Path.Combine(global::System.AppDomain.CurrentDomain.BaseDirectory, "GalneRaRecover.exe"));
-                if (global::Microsoft.VisualBasic.CompilerServices.Conversions.ToBoolean(this.autoInitiate))
+                if (this.autoInitiate)
                 {
                     info.Arguments = "autoInitiate";
                 }
