@@ -262,7 +262,7 @@ namespace GalneRa.Recover
             {
                  // Source can be null before any navigation. The log is wrapped so it can never
                  // stop the error panel from showing.
-                 DebugLog.Log("Page: " + browser2.Source.AbsoluteUri.ToString(), "Recover.Form.TransactionError");
+                 DebugLog.Log("Page: " + browser2.Source.AbsoluteUri, "Recover.Form.TransactionError");
             }
             catch (Exception ex)
             {
@@ -278,7 +278,7 @@ namespace GalneRa.Recover
         {
             try
             {
-                 DebugLog.Log("Page: " + browser2.Source.AbsoluteUri.ToString(), "Recover.Form.TransactionInitiated");
+                 DebugLog.Log("Page: " + browser2.Source.AbsoluteUri, "Recover.Form.TransactionInitiated");
             }
             catch (Exception ex)
             {
@@ -374,7 +374,7 @@ namespace GalneRa.Recover
                             // The title is padded with 17 dots so Substring(0, 9) never throws on
                             // short titles; "abc" becomes "abc......" and simply fails the match.
                             // Titles starting with "setlocal:" count as a loaded page.
-                            if (Convert.ToString(browser2.CoreWebView2.DocumentTitle + ".................").Substring(0, 9) == "setlocal:")
+                            if ((browser2.CoreWebView2.DocumentTitle + ".................").Substring(0, 9) == "setlocal:")
                             {
                                 if (timer_countDown.Enabled) { timer_countDown.Stop(); }
                                 pnlNoConnection.Visible = false;
@@ -386,11 +386,11 @@ namespace GalneRa.Recover
                                 {
                                     try
                                     {
-                                        DebugLog.Log(e.WebErrorStatus + " page: " + browser2.Source.AbsoluteUri.ToString(), "Recover.Form.browser_DocumentCompleted");
+                                        DebugLog.Log(e.WebErrorStatus + " page: " + browser2.Source.AbsoluteUri, "Recover.Form.browser_DocumentCompleted");
                                     }
                                     catch
                                     {
-                                        DebugLog.Log("Not able to get body page: " + browser2.Source.AbsoluteUri.ToString(), "Recover.Form.browser_DocumentCompleted");
+                                        DebugLog.Log("Not able to get body page: " + browser2.Source.AbsoluteUri, "Recover.Form.browser_DocumentCompleted");
                                     }
                                 }
                                 catch (Exception ex)
@@ -823,7 +823,7 @@ namespace GalneRa.Recover
                 // ProgressBar throws if Value goes above Maximum.
                 pbStatus.Value = pbStatus.Value + 5;
                 string strCount =  Classes.TranslateHandler.Instance.Translate("Retrying_in_xx_seconds", "Retrying in: %seconds% seconds", "recover_", "");
-                strCount = strCount.Replace("%seconds%", Counter.ToString() + "");
+                strCount = strCount.Replace("%seconds%", Counter.ToString());
                 lblCountDown.Text = strCount;
                 if (pbStatus.Value == pbStatus.Maximum)
                 {
@@ -857,7 +857,7 @@ namespace GalneRa.Recover
 
                 Counter = 20;
                 string strCount = Classes.TranslateHandler.Instance.Translate("Retrying_in_xx_seconds", "Retrying in: %seconds% seconds", "recover_", "");
-                strCount = strCount.Replace("%seconds%", Counter.ToString() + "");
+                strCount = strCount.Replace("%seconds%", Counter.ToString());
                 lblCountDown.Text = strCount;
                 lblCountDown.Top = this.Height / 2 + 220;
 

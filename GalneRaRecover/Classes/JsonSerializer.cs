@@ -19,8 +19,7 @@ namespace GalneRa.Recover.Classes
             jsonSerializerSettings.Converters.Add(new GalneRa.Framework.API.Rest.JsonCustomConverters.ConvertFloat());
             jsonSerializerSettings.Converters.Add(new GalneRa.Framework.API.Rest.JsonCustomConverters.ConvertNullableDecimal());
             // Formatting.None keeps the JSON compact, on a single line.
-            string serializedObject = JsonConvert.SerializeObject(value, Formatting.None, jsonSerializerSettings);
-            return serializedObject;
+            return JsonConvert.SerializeObject(value, Formatting.None, jsonSerializerSettings);
         }
 
         public static T DeserializeJson<T>(string json)
@@ -33,8 +32,7 @@ namespace GalneRa.Recover.Classes
             jsonSerializerSettings.Converters.Add(new GalneRa.Framework.API.Rest.JsonCustomConverters.ConvertNullableDecimal());
             // Explicit nulls in the JSON are assigned to members rather than skipped.
             jsonSerializerSettings.NullValueHandling = NullValueHandling.Include;
-            T result = JsonConvert.DeserializeObject<T>(json, jsonSerializerSettings);
-            return result;
+            return JsonConvert.DeserializeObject<T>(json, jsonSerializerSettings);
         }
     }
 }

@@ -335,11 +335,11 @@ namespace GalneRa.Recover.Services
                     // lowercase.
                     if (printSet.orientation == "PORTRAIT")
                     {
-                        printJob.PrintOptions.Orientation.Type = (Foxit.PDF.Printing.OrientationType)Foxit.PDF.Printing.OrientationType.Portrait;
+                        printJob.PrintOptions.Orientation.Type = Foxit.PDF.Printing.OrientationType.Portrait;
                     }
                     else
                     {
-                        printJob.PrintOptions.Orientation.Type = (Foxit.PDF.Printing.OrientationType)Foxit.PDF.Printing.OrientationType.Landscape;
+                        printJob.PrintOptions.Orientation.Type = Foxit.PDF.Printing.OrientationType.Landscape;
                     }
                     printJob.PrintOptions.Color = false;
                     printJob.Print();
@@ -413,17 +413,16 @@ namespace GalneRa.Recover.Services
                 string[] urlList = url.Split(urlSeparator, StringSplitOptions.RemoveEmptyEntries);
 
                 string[] printerList = printers.Split(printerSeparator, StringSplitOptions.RemoveEmptyEntries);
-                var installedPrinters = System.Drawing.Printing.PrinterSettings.InstalledPrinters;
 
                 string matchingPrinter = "";
 
                 foreach (string printer in printerList)
                 {
-                    foreach (string ip in System.Drawing.Printing.PrinterSettings.InstalledPrinters)
+                    foreach (string installedPrinter in System.Drawing.Printing.PrinterSettings.InstalledPrinters)
                     {
-                        if (printer == ip)
+                        if (printer == installedPrinter)
                         {
-                            matchingPrinter = ip;
+                            matchingPrinter = installedPrinter;
                             break;
                         }
                     }
@@ -452,8 +451,7 @@ namespace GalneRa.Recover.Services
                         printSet.url = currentUrl;
                         // Each URL gets its own GUID file name, so parallel downloads never share
                         // a file.
-                        string filePath = System.IO.Path.Combine(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "temp"), Guid.NewGuid().ToString() + ".pdf");
-                        printSet.filePath = filePath;
+                        printSet.filePath = System.IO.Path.Combine(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "temp"), Guid.NewGuid().ToString() + ".pdf");
                         printSet.retryCount = 0;
                         printSet.printer = matchingPrinter;
                         printSet.Copies = copies;

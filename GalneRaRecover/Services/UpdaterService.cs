@@ -100,7 +100,6 @@ namespace GalneRa.Recover.Services
                 bool updaterDownload = false;
                 foreach (UpdaterFile item in listDownload)
                 {
-                    var filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, item.fileName);
                     if (!CompareLocal(item))
                     {
                         if (item.fileName == "DortaDex.exe")
@@ -183,7 +182,7 @@ namespace GalneRa.Recover.Services
             {
                 if (rule.IdentityReference.Equals(securityIdentifier))
                 {
-                    if ((((FileSystemAccessRule)rule).FileSystemRights & FileSystemRights.FullControl) > 0 && ((FileSystemAccessRule)rule).AccessControlType != AccessControlType.Deny)
+                    if ((rule.FileSystemRights & FileSystemRights.FullControl) > 0 && rule.AccessControlType != AccessControlType.Deny)
                     {
                         return true;
                     }
@@ -248,9 +247,9 @@ namespace GalneRa.Recover.Services
                         client.DownloadFile(new Uri(RecoverConfig.Instance.GetSchema + "://" + host + Path.Combine(item.path, item.fileName)), tmpPath);
                         if (CalcMd5(tmpPath) == item.md5Checksum)
                         {
-                            if (File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, newFilePath)))
+                            if (File.Exists(newFilePath))
                             {
-                                File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, newFilePath));
+                                File.Delete(newFilePath);
                             }
                             File.Move(tmpPath, newFilePath);
 
