@@ -10,8 +10,8 @@ using System.Xml.Serialization;
 using Xunit;
 
 /// <summary>
-/// The booking site in the browser: setlocal profiles and host rewrites (J4), and recovery from
-/// pages that are not GalneRa's (J5).
+/// The booking site in the browser: setlocal profiles and host rewrites, and recovery from pages
+/// that are not GalneRa's.
 /// </summary>
 public class BrowserTests
 {

@@ -12,7 +12,7 @@ using System.Threading;
 using Xunit;
 
 /// <summary>
-/// The heartbeat to the vendor's API (J15) and the key lockers (J16).
+/// The heartbeat to the vendor's API and the key lockers.
 /// </summary>
 public class KeyboxAndHeartbeatTests
 {

@@ -6,8 +6,8 @@ using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>
-/// J14 (night jobs) and J17 (logs and closing). Closing and restarting end the process, so those
-/// run the kiosk as its own mono process (Runs.cs).
+/// Night jobs, logs and closing. Closing and restarting end the process, so those run the kiosk
+/// as its own mono process (Runs.cs).
 /// </summary>
 public class LifecycleTests
 {

@@ -11,7 +11,8 @@ using System.Xml.Serialization;
 using Xunit;
 
 /// <summary>
-/// The page's calls into ScriptingService (J6, J7, J12) and the config panel's error paths (J3).
+/// The page's calls into ScriptingService (queries, language, scorecards) and the config panel's
+/// error paths.
 /// Page calls run on the UI thread, where the browser delivers them.
 /// </summary>
 public class PageQueryTests

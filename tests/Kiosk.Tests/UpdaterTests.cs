@@ -5,8 +5,8 @@ using System.Linq;
 using Xunit;
 
 /// <summary>
-/// J1 (DortaDex) and J2 (the kiosk's update check). Both end their process, so each runs as its
-/// own mono process (Runs.cs) against the server's release folder.
+/// The update run of DortaDex and the kiosk's update check. Both end their process, so each runs
+/// as its own mono process (Runs.cs) against the server's release folder.
 /// </summary>
 public class UpdaterTests
 {
