@@ -585,6 +585,12 @@ namespace GalneRa.Recover
         #region configService_ConfigLoaded
         private void configService_ConfigLoaded()
         {
+            if (this.InvokeRequired)
+            {
+                this.Invoke(new MethodInvoker(this.configService_ConfigLoaded));
+                return;
+            }
+
             BrowserService browserService = BrowserService.Instance;
             browserService.setBrowser(browser2);
 

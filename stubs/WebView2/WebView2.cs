@@ -106,13 +106,18 @@ namespace Microsoft.Web.WebView2.WinForms
 
         /// <summary>
         /// Creates the CoreWebView2 if needed and raises CoreWebView2InitializationCompleted on the
-        /// UI thread after the caller has returned.
+        /// UI thread after the caller has returned. Like the real control, creating it from a thread
+        /// other than the control's throws InvalidOperationException.
         /// </summary>
         public Task EnsureCoreWebView2Async()
         {
             if (CoreWebView2 != null)
             {
                 return Task.FromResult(0);
+            }
+            if (InvokeRequired)
+            {
+                throw new InvalidOperationException("CoreWebView2 can only be created from the control's UI thread.");
             }
             CaptureUiContext();
             CoreWebView2 = new CoreWebView2();
